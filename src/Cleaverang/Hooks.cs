@@ -91,7 +91,7 @@ namespace Cleaverang
 		{
 			var c = new ILCursor(il);
 			
-			if (c.TryGotoNext(MoveType.AfterLabel, a => a.MatchCallOrCallvirt(typeof(Rigidbody), "set_velocity")))
+			if (c.TryGotoNext(MoveType.After, a => a.MatchCallOrCallvirt(typeof(Rigidbody), "set_velocity")))
 			{
 				var branchTarget = c.MarkLabel();
 				if (c.TryGotoPrev(MoveType.Before, a => a.MatchLdfld(typeof(BoomerangProjectile), nameof(BoomerangProjectile.rigidbody))))

@@ -1,6 +1,6 @@
 /*
  * Binds five combat settings in the Stats section plus a version entry. When the stored version
- * isn't 1.0.6, it clears and rebinds every entry. It then registers menu sliders if Risk of
+ * isn't Plugin.Version, it clears and rebinds every entry. It then registers menu sliders if Risk of
  * Options is loaded. DoConfig must run before DoRiskOfOptions or the reload command, because both
  * use the static entries it fills.
  */
@@ -31,10 +31,10 @@ internal class Config
         procCoef = configFile.Bind("Stats", "Proc Coefficient", 1f, "Proc coefficient of the repeated hits");
         cooldown = configFile.Bind("Stats", "Cooldown", 2.25f, "Cooldown of Cleaverang. For reference vanilla Dice cooldown is 1.75s");
         interval = configFile.Bind("Stats", "Attack Interval", 0.5f, "Interval between attacks");
-        version = configFile.Bind("", "Config Version", "1.0.6", "Config version, if this is different from current version, resets config");
-        // Recursion stops once the rebound version entry reads 1.0.6. Returning here leaves menu
-        // registration to the inner call, so options are added only once.
-        if (version.Value != "1.0.6")
+        version = configFile.Bind("", "Config Version", Plugin.Version, "Config version, if this is different from current version, resets config");
+        // Recursion stops once the rebound version entry reads Plugin.Version. Returning here leaves
+        // menu registration to the inner call, so options are added only once.
+        if (version.Value != Plugin.Version)
         {
             configFile.Clear();
             DoConfig(configFile);

@@ -19,7 +19,7 @@ namespace Cleaverang
 {
 	class Content : IContentPackProvider
 	{
-		public string identifier => "lanrania.Cleaverang";
+		public string identifier => Plugin.ModGuid;
 		private static string directory => Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
 		public IEnumerator LoadStaticContentAsync(LoadStaticContentAsyncArgs args)

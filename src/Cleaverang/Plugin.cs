@@ -8,7 +8,7 @@ using RoR2.ContentManagement;
 namespace Cleaverang
 {
 	[BepInPlugin(ModGuid, "Cleaverang", Version)]
-	[BepInDependency("com.rune580.riskofoptions", BepInDependency.DependencyFlags.SoftDependency)]
+	[BepInDependency(Lanrania.RiskofOptions.RooGuid, BepInDependency.DependencyFlags.SoftDependency)]
 	[BepInDependency("lanrania.seesaw", BepInDependency.DependencyFlags.SoftDependency)]
 	public class Plugin : BaseUnityPlugin
 	{

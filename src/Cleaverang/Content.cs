@@ -63,11 +63,11 @@ namespace Cleaverang
 			var sawAsync = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Saw/Sawmerang.prefab");
 			var muzzleFlashAsync = Addressables.LoadAssetAsync<GameObject>("RoR2/DLC2/Chef/MuzzleflashChefDiceReturn.prefab");
 			var chefBuffAsync = Addressables.LoadAssetAsync<BuffDef>("RoR2/DLC2/Chef/Buffs/bdCookingChopped.asset");
-			var redMatAsync = assetBundle.LoadAssetAsync<Texture>("texSawmerangRedDiffuse");
+			var redTextureAsync = assetBundle.LoadAssetAsync<Texture>("texSawmerangRedDiffuse");
 			yield return sawAsync;
 			yield return muzzleFlashAsync;
 			yield return chefBuffAsync;
-			yield return redMatAsync;
+			yield return redTextureAsync;
 
 			ThrowCleaverang.muzzleFlashPrefab = muzzleFlashAsync.Result;
 			var sawPrefab = sawAsync.Result;
@@ -85,7 +85,7 @@ namespace Cleaverang
 			var mr = boostedController.ghostPrefab.GetComponentInChildren<MeshRenderer>();
 			Material redMaterial = new Material(mr.material);
 			redMaterial.name = "matSawmerangRed";
-			redMaterial.mainTexture = redMatAsync.asset as Texture;
+			redMaterial.mainTexture = redTextureAsync.asset as Texture;
 			mr.material = redMaterial;
 			
 			var sawRang = sawPrefab.GetComponent<BoomerangProjectile>();
@@ -112,8 +112,8 @@ namespace Cleaverang
 
 		private static IEnumerator DoSkills()
 		{
-			var opp = Addressables.LoadAssetAsync<GameObject>("RoR2/DLC2/Chef/ChefBody.prefab");
-			yield return opp;
+			var chefBodyAsync = Addressables.LoadAssetAsync<GameObject>("RoR2/DLC2/Chef/ChefBody.prefab");
+			yield return chefBodyAsync;
 						
 			cSkillDef       = contentPack.skillDefs.Find("CleaverangSkillDef");
 			cBoostedSkillDef = contentPack.skillDefs.Find("CleaverangBoostedSkillDef");
@@ -121,13 +121,13 @@ namespace Cleaverang
 			cSkillDef.activationState = cBoostedSkillDef.activationState = new SerializableEntityStateType(typeof(ThrowCleaverang));
 			contentPack.entityStateTypes.Add(typeof(ThrowCleaverang));
 
-			ref var firstVariants = ref opp.Result.GetComponent<SkillLocator>().primary.skillFamily.variants;
-			var primaryV = new SkillFamily.Variant 
+			ref var primaryVariants = ref chefBodyAsync.Result.GetComponent<SkillLocator>().primary.skillFamily.variants;
+			var cleaverangVariant = new SkillFamily.Variant 
 			{
 				skillDef = cSkillDef,
 				viewableNode = new ViewablesCatalog.Node(cSkillDef.skillNameToken, false, null),
 			};
-			ArrayUtils.ArrayAppend(ref firstVariants, in primaryV);
+			ArrayUtils.ArrayAppend(ref primaryVariants, in cleaverangVariant);
 		}
 
 		private static IEnumerator DoRiskOfOptions()

@@ -84,7 +84,7 @@ namespace Cleaverang
 				return;
 			}
 			
-			Lanrania.log.LogErrorCaller(c, "saw bleed");
+			log.LogErrorCaller(c, "saw bleed");
 		}
 
 		private static void ChangeFlightPath_IL_BoomerangProjectile_FixedUpdate(ILContext il)
@@ -96,7 +96,7 @@ namespace Cleaverang
 				var branchTarget = c.MarkLabel();
 				if (c.TryGotoPrev(MoveType.Before, a => a.MatchLdfld(typeof(BoomerangProjectile), nameof(BoomerangProjectile.rigidbody))))
 				{
-					c.EmitDelegate<System.Func<BoomerangProjectile, bool>>(self => self.projectileController.catalogIndex == cleaverangBoostedIndex);
+					c.EmitDelegate<Func<BoomerangProjectile, bool>>(self => self.projectileController.catalogIndex == cleaverangBoostedIndex);
 					c.Emit(OpCodes.Brtrue, branchTarget);
 					c.Emit(OpCodes.Ldarg_0);
 					
@@ -104,7 +104,7 @@ namespace Cleaverang
 				}
 			}
 
-			Lanrania.log.LogErrorCaller(c);
+			log.LogErrorCaller(c);
 		}
 	}
 }

@@ -43,7 +43,7 @@ internal static class RiskofOptions
             }
             else
             {
-                log.error($"Failed to load icon.png");
+                log.error("Failed to load icon.png");
             }
         }
         catch (Exception ex)
@@ -65,10 +65,10 @@ internal static class RiskofOptions
         // other float becomes a number field, both shown to two decimals. Strings get a
         // single-line box, and bool, int, Color, KeyboardShortcut and enum entries get matching
         // widgets. Every other type yields null.
-        var baseOption = entryType == typeof(float) ? entry.Description.AcceptableValues is AcceptableValueRange<float> ? new SliderOption((ConfigEntry<float>)entry, new SliderConfig()
+        var baseOption = entryType == typeof(float) ? entry.Description.AcceptableValues is AcceptableValueRange<float> range ? new SliderOption((ConfigEntry<float>)entry, new SliderConfig()
         {
-            min = ((AcceptableValueRange<float>)entry.Description.AcceptableValues).MinValue,
-            max = ((AcceptableValueRange<float>)entry.Description.AcceptableValues).MaxValue,
+            min = range.MinValue,
+            max = range.MaxValue,
             FormatString = "{0:f2}",
             description = entry.DescWithDefault("{0:f2}"),
         }) : new FloatFieldOption((ConfigEntry<float>)entry, new FloatFieldConfig()
